@@ -101,6 +101,8 @@ namespace PostureCheck
             InitializePipe("posture_check_pipe");
 
             Application.Run();
+
+            MetricsService.Stop();
         }
 
         /// <summary>
