@@ -62,9 +62,12 @@ namespace Tests
         public void BringToForegroundMakesTheFormTheForegroundWindow()
         {
             using (Form form = new Form())
+            using (Form second = new Form())
             {
                 ForegroundFeature.BringToForeground(form.Handle);
                 Assert.Equal(form.Handle, NativeMethods.GetForegroundWindow());
+                ForegroundFeature.BringToForeground(second.Handle);
+                Assert.Equal(second.Handle, NativeMethods.GetForegroundWindow());
             }
         }
 

@@ -29,13 +29,17 @@ namespace Solnoto
 			// AttachThreadInput only if is necessary
 			if (threadIDFromForegroundWindow != threadIDFromNewForegroundWindow)
 			{
-				// SetForegroundWindow is only tried once attach succeeds, and then the threads are
-				// detached again.
+				// Across threads, SetForegroundWindow is only tried once attach succeeds, and then
+				// the threads are detached again.
 				if (NativeMethods.AttachThreadInput(threadIDFromForegroundWindow,threadIDFromNewForegroundWindow, true))
 				{
 					NativeMethods.SetForegroundWindow(newForegroundWindowHandle);
 					NativeMethods.AttachThreadInput(threadIDFromForegroundWindow,threadIDFromNewForegroundWindow, false);
 				}
+			}
+			else
+			{
+				NativeMethods.SetForegroundWindow(newForegroundWindowHandle);
 			}
 		}
 	}
