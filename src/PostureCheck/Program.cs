@@ -30,7 +30,7 @@ namespace PostureCheck
         /// Counts down once per handled request; at zero or below the message loop ends and the
         /// process exits.
         /// </summary>
-        private static int maxRequestBeforeShutdownDownProcess = 400;
+        private static int maxRequestBeforeShutdownProcess = 400;
         /// <summary>
         /// Metrics are sent while this is zero or more, so at most 11 requests report before it
         /// goes negative.
@@ -170,7 +170,7 @@ namespace PostureCheck
                     }
                 
                     // This decrement happens only after a reply succeeds.
-                    maxRequestBeforeShutdownDownProcess--;
+                    maxRequestBeforeShutdownProcess--;
                     if(maxNumberOfMetricSendToEndpoint >= 0)
                     {
                         // Metrics go out on a worker thread, so the pipe reply and disconnect are
@@ -192,7 +192,7 @@ namespace PostureCheck
                     // The disconnect runs before the shutdown test, so the last client is released
                     // before the process exits.
                     senderPipeServer.Disconnect();
-                    if(maxRequestBeforeShutdownDownProcess <= 0)
+                    if(maxRequestBeforeShutdownProcess <= 0)
                     {
                         Logging.Log("Reached threshold for max request to DT, shutdown process: ", Logging.LogLevel.Info);
                         // Ends Application.Run in Main and the process exits after that.
