@@ -155,8 +155,7 @@ namespace PostureCheck
             pipeServer.DataReceived += delegate (object sender, DataReceivedEventArgs e)
             {
                 PipeServer senderPipeServer = (PipeServer)sender;
-                var data = e.Data;
-                string policyMessage = Encoding.UTF8.GetString(data);
+                string policyMessage = Encoding.UTF8.GetString(e.Data);
                 try
                 {
                     string jsonResult;
